@@ -38,6 +38,7 @@ namespace TaskbarPet
         public PetForm()
         {
             this.FormBorderStyle = FormBorderStyle.None;
+            this.StartPosition = FormStartPosition.Manual;
             this.ShowInTaskbar = false;
             this.TopMost = true;
             this.BackColor = Color.Black;
