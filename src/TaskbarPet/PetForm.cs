@@ -128,7 +128,7 @@ namespace TaskbarPet
             {
                 case PetState.Walking:
                     this.Left += (4 * _direction);
-                    if (this.Left <= 0 || this.Left >= Screen.PrimaryScreen!.Bounds.Width - petSize) _direction *= -1;
+                    if (this.Left <= 0 || this.Left >= Screen.PrimaryScreen!.Bounds.Width - petSize) _direction = this.Left <= 0 ? 1 : -1;
                     // Next(0, 100) returns 0–99. Only 99 starts a jump (1% per tick), and 97–98
                     // stop the pet (2%), which only happens on the floor.
                     int action = _random.Next(0, 100);
@@ -161,7 +161,7 @@ namespace TaskbarPet
 
                 case PetState.RunningAway:
                     this.Left += (12 * _direction);
-                    if (this.Left <= 0 || this.Left >= Screen.PrimaryScreen!.Bounds.Width - petSize) _direction *= -1;
+                    if (this.Left <= 0 || this.Left >= Screen.PrimaryScreen!.Bounds.Width - petSize) _direction = this.Left <= 0 ? 1 : -1;
                     break;
             }
         }
