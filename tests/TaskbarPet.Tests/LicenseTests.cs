@@ -1,0 +1,83 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Windows.Forms;
+using Xunit;
+using static TaskbarPet.Tests.Ui;
+
+namespace TaskbarPet.Tests
+{
+    public class LicenseTests
+    {
+        [Fact]
+        public void DeCifrar_RechazaTextoQueNoEsLicencia()
+        {
+            Assert.Throws<FormatException>(() => LicenseManager.DeCifrar("esto no es una licencia"));
+            Assert.ThrowsAny<CryptographicException>(() => LicenseManager.DeCifrar("QUJDREVGR0hJSktMTU5PUA=="));
+        }
+
+        [Fact]
+        public void GetHardwareGuid_DaLaMismaRespuestaDosVeces()
+        {
+            string guid = LicenseManager.GetHardwareGuid();
+            Assert.True(Guid.TryParse(guid, out _));
+            Assert.Equal(guid, LicenseManager.GetHardwareGuid());
+        }
+
+        [Fact]
+        public void Configuraciones_MuestraLaLlave_YAdoptar_RechazaLicenciasInvalidas()
+        {
+            using (new SinLicencias())
+            {
+                AppContext app = Run(() => new AppContext());
+                Post(() => Item(app, "Configuraciones").PerformClick());
+                Esperar(() => Application.OpenForms.OfType<ConfigForm>().Any(), 10);
+                ConfigForm config = Run(() => Application.OpenForms.OfType<ConfigForm>().Single());
+                Assert.Equal(LicenseManager.GetHardwareGuid(), Run(() => Campo<TextBox>(config, "_llave").Text));
+                Assert.Equal("", Run(() => Campo<Label>(config, "_adopciones").Text));
+                foreach (string licencia in new[] { "", "QUJDREVGR0hJSktMTU5PUA==" })
+                {
+                    string estado = Run(() =>
+                    {
+                        Campo<Label>(config, "_estado").Text = "";
+                        Campo<TextBox>(config, "_licencia").Text = licencia;
+                        Campo<Button>(config, "_adoptar").PerformClick();
+                        return Campo<Label>(config, "_estado").Text;
+                    });
+                    Assert.Contains("no es válida", estado);
+                    Assert.Null(SinLicencias.Licencia());
+                }
+                Run(() => config.Close());
+                Run(() => Item(app, "Salir").PerformClick());
+            }
+        }
+
+        [Fact]
+        public void CambiarMascota_ReiniciaLaEntradaConElSaludoAdoptado()
+        {
+            using (new SinLicencias())
+            {
+                AppContext app = Run(() => new AppContext());
+                PetForm pet = Campo<PetForm>(app, "_pet");
+                Esperar(() => Campo<float>(pet, "_doorWidth") < 100, 5);
+                var adoptada = new AppContext.Datos
+                {
+                    Mascota = "Triceratop",
+                    NombreMascota = "Rex",
+                    NombreCompleto = "Ana Pérez",
+                    Correo = "ana@example.com",
+                };
+                Run(() =>
+                {
+                    pet.CambiarMascota(adoptada);
+                    Assert.Same(adoptada, pet.CurrentPet);
+                    Assert.Equal("Entering", Estado(pet));
+                    // The new entrance has taken its first 4 px step from a closed door.
+                    Assert.Equal(96f, Campo<float>(pet, "_doorWidth"));
+                    Assert.Equal(960, pet.Width);
+                });
+                Run(() => Item(app, "Salir").PerformClick());
+            }
+        }
+    }
+}
