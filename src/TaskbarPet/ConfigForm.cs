@@ -37,9 +37,8 @@ namespace TaskbarPet
 
             AppContext.Usuario usuario = app.MiUsuario;
             _adopciones.SetBounds(12, 82, 396, 60);
-            _adopciones.Text = $"{usuario.NombreCompleto} {usuario.Correo}\n"
-                + string.Join(", ", usuario.MisMascotas.Select(m => m.NombreMascota));
-            _adopciones.Text = _adopciones.Text.Trim();
+            _adopciones.Text = ($"{usuario.NombreCompleto} {usuario.Correo}\n"
+                + string.Join(", ", usuario.MisMascotas.Select(m => m.NombreMascota))).Trim();
 
             _licencia.SetBounds(12, 170, 396, 60);
             _licencia.Multiline = true;
