@@ -11,23 +11,6 @@ namespace TaskbarPet.Tests
         private static void Clic(PetForm pet) =>
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pet, new object[] { System.EventArgs.Empty });
 
-        // Starts the app with no licence, runs the test on it, and leaves through Salir.
-        private static void ConLaApp(System.Action<AppContext, PetForm> prueba)
-        {
-            using (new SinLicencias())
-            {
-                AppContext app = Run(() => new AppContext());
-                try
-                {
-                    prueba(app, Campo<PetForm>(app, "_pet"));
-                }
-                finally
-                {
-                    Run(() => Item(app, "Salir").PerformClick());
-                }
-            }
-        }
-
         private static void EsperarQueCamine(PetForm pet) => Esperar(() => Estado(pet) == "Walking", 20);
 
         [Fact]

@@ -25,59 +25,48 @@ namespace TaskbarPet.Tests
         }
 
         [Fact]
-        public void Configuraciones_MuestraLaLlave_YAdoptar_RechazaLicenciasInvalidas()
+        public void Configuraciones_MuestraLaLlave_YAdoptar_RechazaLicenciasInvalidas() => ConLaApp((app, pet) =>
         {
-            using (new SinLicencias())
+            Post(() => Item(app, "Configuraciones").PerformClick());
+            Esperar(() => Application.OpenForms.OfType<ConfigForm>().Any(), 10);
+            ConfigForm config = Run(() => Application.OpenForms.OfType<ConfigForm>().Single());
+            Assert.Equal(LicenseManager.GetHardwareGuid(), Run(() => Campo<TextBox>(config, "_llave").Text));
+            Assert.Equal("", Run(() => Campo<Label>(config, "_adopciones").Text));
+            foreach (string licencia in new[] { "", "QUJDREVGR0hJSktMTU5PUA==" })
             {
-                AppContext app = Run(() => new AppContext());
-                Post(() => Item(app, "Configuraciones").PerformClick());
-                Esperar(() => Application.OpenForms.OfType<ConfigForm>().Any(), 10);
-                ConfigForm config = Run(() => Application.OpenForms.OfType<ConfigForm>().Single());
-                Assert.Equal(LicenseManager.GetHardwareGuid(), Run(() => Campo<TextBox>(config, "_llave").Text));
-                Assert.Equal("", Run(() => Campo<Label>(config, "_adopciones").Text));
-                foreach (string licencia in new[] { "", "QUJDREVGR0hJSktMTU5PUA==" })
+                string estado = Run(() =>
                 {
-                    string estado = Run(() =>
-                    {
-                        Campo<Label>(config, "_estado").Text = "";
-                        Campo<TextBox>(config, "_licencia").Text = licencia;
-                        Campo<Button>(config, "_adoptar").PerformClick();
-                        return Campo<Label>(config, "_estado").Text;
-                    });
-                    Assert.Contains("no es válida", estado);
-                    Assert.Null(SinLicencias.Licencia());
-                }
-                Run(() => config.Close());
-                Run(() => Item(app, "Salir").PerformClick());
+                    Campo<Label>(config, "_estado").Text = "";
+                    Campo<TextBox>(config, "_licencia").Text = licencia;
+                    Campo<Button>(config, "_adoptar").PerformClick();
+                    return Campo<Label>(config, "_estado").Text;
+                });
+                Assert.Contains("no es válida", estado);
+                Assert.Null(SinLicencias.Licencia());
             }
-        }
+            Run(() => config.Close());
+        });
 
         [Fact]
-        public void CambiarMascota_ReiniciaLaEntradaConElSaludoAdoptado()
+        public void CambiarMascota_ReiniciaLaEntradaConElSaludoAdoptado() => ConLaApp((app, pet) =>
         {
-            using (new SinLicencias())
+            Esperar(() => Campo<float>(pet, "_doorWidth") < 100, 5);
+            var adoptada = new AppContext.Datos
             {
-                AppContext app = Run(() => new AppContext());
-                PetForm pet = Campo<PetForm>(app, "_pet");
-                Esperar(() => Campo<float>(pet, "_doorWidth") < 100, 5);
-                var adoptada = new AppContext.Datos
-                {
-                    Mascota = "Triceratop",
-                    NombreMascota = "Rex",
-                    NombreCompleto = "Ana Pérez",
-                    Correo = "ana@example.com",
-                };
-                Run(() =>
-                {
-                    pet.CambiarMascota(adoptada);
-                    Assert.Same(adoptada, pet.CurrentPet);
-                    Assert.Equal("Entering", Estado(pet));
-                    // The new entrance has taken its first 4 px step from a closed door.
-                    Assert.Equal(96f, Campo<float>(pet, "_doorWidth"));
-                    Assert.Equal(960, pet.Width);
-                });
-                Run(() => Item(app, "Salir").PerformClick());
-            }
-        }
+                Mascota = "Triceratop",
+                NombreMascota = "Rex",
+                NombreCompleto = "Ana Pérez",
+                Correo = "ana@example.com",
+            };
+            Run(() =>
+            {
+                pet.CambiarMascota(adoptada);
+                Assert.Same(adoptada, pet.CurrentPet);
+                Assert.Equal("Entering", Estado(pet));
+                // The new entrance has taken its first 4 px step from a closed door.
+                Assert.Equal(96f, Campo<float>(pet, "_doorWidth"));
+                Assert.Equal(960, pet.Width);
+            });
+        });
     }
 }

@@ -57,6 +57,23 @@ namespace TaskbarPet.Tests
             }
         }
 
+        // Starts the app with no licence, runs the test on it, and leaves through Salir.
+        public static void ConLaApp(Action<AppContext, PetForm> prueba)
+        {
+            using (new SinLicencias())
+            {
+                AppContext app = Run(() => new AppContext());
+                try
+                {
+                    prueba(app, Campo<PetForm>(app, "_pet"));
+                }
+                finally
+                {
+                    Run(() => Item(app, "Salir").PerformClick());
+                }
+            }
+        }
+
         public static T Campo<T>(object o, string nombre) =>
             (T)o.GetType().GetField(nombre, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 
