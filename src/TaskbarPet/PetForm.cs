@@ -82,6 +82,7 @@ namespace TaskbarPet
 
         private async Task RunLoop()
         {
+            var token = _cts.Token;
             // The form is enlarged while entering so the greeting panel fits. The panel is drawn
             // from x=100 to 555 and y=5 to 215.
             this.Width = petSize + 860;
@@ -92,11 +93,11 @@ namespace TaskbarPet
                 // At 4 px every 50 ms, the 100 px door is gone after 25 steps, about 1.25 s.
                 _doorWidth -= 4;   // Velocidad a la que desaparece la puerta
                 Invalidate();
-                await Task.Delay(50);
+                await Task.Delay(50, token);
             }
 
             // --- FASE 2: TIEMPO DE TRANSICIÓN ---
-            await Task.Delay(7500);
+            await Task.Delay(7500, token);
             this.Width = petSize;
             this.Height = petSize;
             
@@ -104,9 +105,9 @@ namespace TaskbarPet
             _animator!.SetClip(PetAnimator.Clips.Walking);
             try
             {
-                // CambiarMascota cancels this token, which ends the previous loop at its next wait
-                // before the new loop starts ticking.
-                while (await _timer!.WaitForNextTickAsync(_cts.Token))
+                // CambiarMascota cancels this loop's token, which ends the previous loop at its next
+                // wait, in any phase, before the new loop starts ticking.
+                while (await _timer!.WaitForNextTickAsync(token))
                 {
                     // The timer keeps ticking while paused or hidden, but no frame advances and
                     // the pet does not move.

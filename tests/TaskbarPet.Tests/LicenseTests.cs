@@ -58,6 +58,7 @@ namespace TaskbarPet.Tests
                 NombreCompleto = "Ana Pérez",
                 Correo = "ana@example.com",
             };
+            var cambio = System.Diagnostics.Stopwatch.StartNew();
             Run(() =>
             {
                 pet.CambiarMascota(adoptada);
@@ -67,6 +68,10 @@ namespace TaskbarPet.Tests
                 Assert.Equal(96f, Campo<float>(pet, "_doorWidth"));
                 Assert.Equal(960, pet.Width);
             });
+            // The first loop ends at the switch, so the new door and greeting take their full
+            // 1.25 s and 7.5 s.
+            Esperar(() => Estado(pet) == "Walking", 20);
+            Assert.True(cambio.Elapsed.TotalSeconds > 8.5, cambio.Elapsed.ToString());
         });
     }
 }
