@@ -228,7 +228,7 @@ namespace TaskbarPet
             _clickCount++;
             // Clicks one to four make the pet jump, and the fifth makes it run off. The count is
             // cleared only after the pet returns.
-            if (_clickCount >= 5) RunAway();
+            if (_clickCount == 5) RunAway();
             else PerformJump();
         }
 
