@@ -3,7 +3,7 @@ namespace TaskbarPet
     public class PetForm : Form
     {
         [System.Runtime.InteropServices.DllImport("kernel32.dll")]
-        public static extern bool SetProcessWorkingSetSize(IntPtr proc, int min, int max);
+        public static extern bool SetProcessWorkingSetSize(IntPtr proc, IntPtr min, IntPtr max);
         public AppContext.Datos CurrentPet { get; set; }
         private int _direction = 1;
         private int petSize = 100;
@@ -74,7 +74,7 @@ namespace TaskbarPet
 
                 // Passing -1 for both sizes asks Windows to trim the working set. A failure here
                 // is ignored.
-                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
             }
             catch { }
             RunLoop();
