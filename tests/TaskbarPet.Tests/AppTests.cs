@@ -11,8 +11,6 @@ namespace TaskbarPet.Tests
         private static void Clic(PetForm pet) =>
             typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(pet, new object[] { System.EventArgs.Empty });
 
-        private static void EsperarQueCamine(PetForm pet) => Esperar(() => Estado(pet) == "Walking", 20);
-
         [Fact]
         public void SinLicencia_ArrancaConLaMascotaPorDefectoYSuMenu() => ConLaApp((app, pet) => Run(() =>
         {

@@ -70,7 +70,7 @@ namespace TaskbarPet.Tests
             });
             // The first loop ends at the switch, so the new door and greeting take their full
             // 1.25 s and 7.5 s.
-            Esperar(() => Estado(pet) == "Walking", 20);
+            EsperarQueCamine(pet);
             Assert.True(cambio.Elapsed.TotalSeconds > 8.5, cambio.Elapsed.ToString());
         });
     }

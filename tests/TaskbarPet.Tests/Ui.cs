@@ -79,6 +79,8 @@ namespace TaskbarPet.Tests
 
         public static string Estado(PetForm pet) => Campo<object>(pet, "_state").ToString();
 
+        public static void EsperarQueCamine(PetForm pet) => Esperar(() => Estado(pet) == "Walking", 20);
+
         public static ToolStripItem Item(AppContext app, string texto) =>
             Campo<NotifyIcon>(app, "_trayIcon").ContextMenuStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == texto);
 
