@@ -98,19 +98,19 @@ public class Usuario
    
             if (MiUsuario.MisMascotas.Count > 0)
             {
-                var mim = new ToolStripMenuItem("Mis mascotas");
-                foreach (var mas in MiUsuario.MisMascotas)
+                var misMascotasMenu = new ToolStripMenuItem("Mis mascotas");
+                foreach (var mascota in MiUsuario.MisMascotas)
                 {
-                    // Each foreach iteration has its own mas, so every menu item switches to its
+                    // Each foreach iteration has its own mascota, so every menu item switches to its
                     // own pet.
-                    mim.DropDownItems.Add(mas.NombreMascota ?? "", null, (s, e) => {
-                        _pet.CambiarMascota(mas);
+                    misMascotasMenu.DropDownItems.Add(mascota.NombreMascota ?? "", null, (s, e) => {
+                        _pet.CambiarMascota(mascota);
                     });
 
 
 
                 }
-                menu.Items.Add(mim);
+                menu.Items.Add(misMascotasMenu);
                 // The first licence is the pet shown at start.
                 _pet.CurrentPet = MiUsuario.MisMascotas[0];
                 _pet.CambiarMascota(_pet.CurrentPet);
