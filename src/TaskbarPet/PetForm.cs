@@ -267,10 +267,10 @@ namespace TaskbarPet
             }
         }
 
-        public void TogglePause(bool p)
+        public void TogglePause(bool paused)
         {
-            _isPaused = p;
-            if (p) this.Hide(); else { this.Show(); PositionOnTaskbar(); }
+            _isPaused = paused;
+            if (paused) this.Hide(); else { this.Show(); PositionOnTaskbar(); }
         }
 
         private void PositionOnTaskbar()
